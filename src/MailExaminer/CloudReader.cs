@@ -2699,6 +2699,9 @@ namespace TORTEZA.WebMailReader
 
                 serverData = new byte[bufferSize];
                 StringBuilder s = new StringBuilder();
+                int l_iThrottle = !bIsApplyThrottling ? 0 : downLoadParams.IsUseTimeSloatThrottleList ? GetThrottleValue() : ThrottleValue;
+                long l_lBytesRead = 0;
+                DateTime l_dtReadStart = DateTime.Now;
                 while (param.ssl.CanRead)
                 {
                     if (bStopProcess)
@@ -2711,6 +2714,9 @@ namespace TORTEZA.WebMailReader
                     if (bytesReceived > 0)
                     {
                         replyString = System.Text.Encoding.ASCII.GetString(serverData, 0, bytesReceived);
+                        l_lBytesRead += bytesReceived;
+                        if (l_iThrottle > 0)
+                            Thread.Sleep(Math.Max(0, (int)(l_lBytesRead * 1000 / l_iThrottle - (DateTime.Now - l_dtReadStart).TotalMilliseconds)));
 
                         s.Append(replyString);
 
@@ -3764,7 +3770,7 @@ namespace TORTEZA.WebMailReader
         {
             try
             {
-                Dns.GetHostEntry("www.google.com");
+                Dns.GetHostEntry(ConfigurationManager.AppSettings["InternetCheckHostName"] ?? "www.google.com");
                 return true;
             }
             catch (Exception _Exception)

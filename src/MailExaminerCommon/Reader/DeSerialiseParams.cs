@@ -1,0 +1,9 @@
+namespace TORTEZA.Reader
+{
+    /// <summary>
+    /// Parameters to create a reader by deserialising it.
+    /// </summary>
+    public class DeSerialiseParams
+    {
+    }
+}

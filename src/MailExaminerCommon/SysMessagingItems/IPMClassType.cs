@@ -1,0 +1,10 @@
+namespace TORTEZA.SysMessagingItems
+{
+    /// <summary>
+    /// Message class of an item.
+    /// </summary>
+    public enum IPMClassType
+    {
+        Email
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace TORTEZA.SysMessagingItems
+{
+    /// <summary>
+    /// A mailbox found by a reader.
+    /// </summary>
+    [Serializable]
+    public class Mailbox
+    {
+        public MailboxID m_objMailboxID;
+        public string m_strMailboxName;
+
+        public Mailbox(MailboxID p_objMailboxID, string p_strMailboxName)
+        {
+            m_objMailboxID = p_objMailboxID;
+            m_strMailboxName = p_strMailboxName;
+        }
+    }
+}
