@@ -516,6 +516,7 @@ namespace TORTEZA.WebMailReader
             {
                 m_objLogFile.LogInformation(CLASS_NAME + func + "In StartDownloadingMails method.");
                 downLoadParams = p_oDownloadParams;
+                LastErrorCode = ErrorCode_Messages.Other;
                 if (bStopProcess)
                 {
                     return false;

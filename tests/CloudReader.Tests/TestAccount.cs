@@ -77,12 +77,13 @@ namespace CloudReader.Tests
         }
 
         /// <summary>
-        /// Start the server again: the store is read anew from the files.
+        /// Start the server again on its port: the store is read anew from the files.
         /// </summary>
         public void Restart()
         {
+            int l_iPort = Server.Port;
             Server.Dispose();
-            Server = new ImapServer(USER, PASSWORD, MailDir, 0, 0);
+            Server = new ImapServer(USER, PASSWORD, MailDir, 0, l_iPort);
         }
 
         /// <summary>
