@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -99,11 +100,16 @@ namespace CloudReader.Tests
             using (TestAccount l_objAccount = new TestAccount(0, ("INBOX/01.eml", TestAccount.MailText("Large", "Mon, 2 Mar 2026 10:00:00 +0000", l_strBody))))
             {
                 // 64 kbps is 64 / 8 * 1024 = 8192 bytes a second: 16 KiB take two seconds at least
-                Stopwatch l_objWatch = Stopwatch.StartNew();
-                l_objAccount.CreateReader().Scan(new DownloadParams { Throttlingkbps = 64 });
+                ThrottleOptions l_objSlot = new ThrottleOptions { Throttlingkbps = 64, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now.AddHours(1) };
+                foreach (DownloadParams l_objParams in new[] { new DownloadParams { Throttlingkbps = 64 }, new DownloadParams { IsUseTimeSloatThrottleList = true, ThrottleValueList = new[] { l_objSlot } } })
+                {
+                    l_objAccount.Clear();
+                    Stopwatch l_objWatch = Stopwatch.StartNew();
+                    l_objAccount.CreateReader().Scan(l_objParams);
 
-                Assert.Single(l_objAccount.Mails);
-                Assert.True(l_objWatch.ElapsedMilliseconds >= 2000, "took " + l_objWatch.ElapsedMilliseconds + " ms");
+                    Assert.Single(l_objAccount.Mails);
+                    Assert.True(l_objWatch.ElapsedMilliseconds >= 2000, "took " + l_objWatch.ElapsedMilliseconds + " ms");
+                }
             }
         }
     }
