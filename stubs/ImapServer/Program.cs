@@ -1,5 +1,6 @@
 // STAND-IN for Gmail's IMAP server: starts it on a folder of .eml files until stopped.
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace ImapStandIn
@@ -19,10 +20,13 @@ namespace ImapStandIn
             }
             ImapServer l_objServer = new ImapServer(l_strUser, l_strPassword, l_strMail, long.Parse(Option(args, "--quota") ?? "0"), int.Parse(l_strPort));
             ManualResetEvent l_objStop = new ManualResetEvent(false);
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; l_objStop.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => l_objServer.Dispose();
-            Console.WriteLine("IMAP stand-in listening on 127.0.0.1:" + l_objServer.Port);
-            l_objStop.WaitOne();
+            // Ctrl+C or a kill stops the server, which then takes its certificate out of the trusted store
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; l_objStop.Set(); }))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; l_objStop.Set(); }))
+            {
+                Console.WriteLine("IMAP stand-in listening on 127.0.0.1:" + l_objServer.Port);
+                l_objStop.WaitOne();
+            }
             l_objServer.Dispose();
             return 0;
         }
