@@ -91,8 +91,13 @@ namespace CloudReader.Tests
         /// </summary>
         public ICloudReader CreateReader(string p_strPassword = PASSWORD)
         {
-            CreateCloudParams l_objParams = new CreateCloudParams { HostName = "localhost", PortNumber = Server.Port, UserName = USER, Password = p_strPassword, m_strDestinationPath = Destination };
-            return Listen(new CloudReaderFactory().CreateInstance(l_objParams, KEY));
+            return Listen(NewReader(p_strPassword, Destination));
+        }
+
+        private ICloudReader NewReader(string p_strPassword, string p_strDestination)
+        {
+            CreateCloudParams l_objParams = new CreateCloudParams { HostName = "localhost", PortNumber = Server.Port, UserName = USER, Password = p_strPassword, m_strDestinationPath = p_strDestination };
+            return new CloudReaderFactory().CreateInstance(l_objParams, KEY);
         }
 
         public T Listen<T>(T p_objReader) where T : IReader
@@ -127,8 +132,7 @@ namespace CloudReader.Tests
         public List<Mail> MailsOnServer()
         {
             List<Mail> l_lstMails = new List<Mail>();
-            CreateCloudParams l_objParams = new CreateCloudParams { HostName = "localhost", PortNumber = Server.Port, UserName = USER, Password = PASSWORD, m_strDestinationPath = Path.Combine(Destination, "view-" + Guid.NewGuid().ToString("N")) };
-            ICloudReader l_objReader = new CloudReaderFactory().CreateInstance(l_objParams, KEY);
+            ICloudReader l_objReader = NewReader(PASSWORD, Path.Combine(Destination, "view-" + Guid.NewGuid().ToString("N")));
             l_objReader.eGetMail += l_lstMails.Add;
             l_objReader.Scan(new DownloadParams { IsDownloadAll_MAIL = true });
             return l_lstMails;
