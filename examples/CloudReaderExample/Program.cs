@@ -70,6 +70,8 @@ namespace CloudReaderExample
             string l_strMessage;
             int l_iCode = l_objReader.GetLastErrorCode(out l_strMessage);
             Console.WriteLine("Result: " + (ErrorCode_Messages)l_iCode + " (" + l_iCode + ")" + l_strMessage);
+            foreach (Mail l_objSkipped in l_objReader.GetSkippedMailList())
+                Console.WriteLine("Skipped: " + l_objSkipped.m_objMailID.GetUniqueID() + "  " + l_objSkipped.m_strEMLFilePath);
             l_objReader.Serialize(l_strStateFile);
             Console.WriteLine("State saved to " + l_strStateFile);
             return 0;

@@ -1350,7 +1350,7 @@ namespace TORTEZA.WebMailReader
 
                                         if (eGetMail != null)
                                         {
-                                            if (isSuccess && m != null && !bStopProcess && res.isMailProper)
+                                            if (isSuccess && m != null && !bStopProcess && res.isMailProper && res.result)
                                             {
                                                 m_objLogFile.LogInformation(CLASS_NAME + " ProcessMail Raise mail event.");
                                                 eGetMail(m);
@@ -1514,7 +1514,7 @@ namespace TORTEZA.WebMailReader
             try
             {
                 bool isRetry = false;
-                if (tcpClient.Connected && sslStream != null && sslStream.CanRead && sslStream.CanWrite)
+                if (tcpClient != null && tcpClient.Connected && sslStream != null && sslStream.CanRead && sslStream.CanWrite)
                 {
                     isRetry = true;
                 }

@@ -15,6 +15,7 @@ namespace Chilkat
     {
         private static readonly Regex m_objHeaderLine = new Regex(@"^[!-9;-~]+:", RegexOptions.Multiline);
         private MimeMessage m_objMessage = new MimeMessage();
+        private bool m_bLoaded;
 
         /// <summary>
         /// Date of the message in local time.
@@ -47,6 +48,7 @@ namespace Chilkat
                 using (MemoryStream l_objStream = new MemoryStream(Encoding.Latin1.GetBytes(p_strMimeText.Substring(l_objFirstHeader.Index))))
                 {
                     m_objMessage = MimeMessage.Load(l_objStream);
+                    m_bLoaded = true;
                 }
                 return true;
             }
@@ -57,10 +59,15 @@ namespace Chilkat
         }
 
         /// <summary>
-        /// Save the message as an .eml file.
+        /// Save the message as an .eml file; an empty file where nothing was loaded.
         /// </summary>
         public bool SaveEml(string p_strPath)
         {
+            if (!m_bLoaded)
+            {
+                File.WriteAllBytes(p_strPath, Array.Empty<byte>());
+                return true;
+            }
             m_objMessage.WriteTo(p_strPath);
             return true;
         }

@@ -122,11 +122,12 @@ namespace ImapStandIn
             }
         }
 
+        // A subject of its own for each process: of two trusted roots with one subject, only one verifies.
         private static X509Certificate2 CreateCertificate()
         {
             using (RSA l_objKey = RSA.Create(2048))
             {
-                CertificateRequest l_objRequest = new CertificateRequest("CN=localhost", l_objKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                CertificateRequest l_objRequest = new CertificateRequest("CN=IMAP stand-in " + Environment.ProcessId, l_objKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 SubjectAlternativeNameBuilder l_objNames = new SubjectAlternativeNameBuilder();
                 l_objNames.AddDnsName("localhost");
                 l_objRequest.CertificateExtensions.Add(l_objNames.Build());

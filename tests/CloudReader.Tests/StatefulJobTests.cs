@@ -135,6 +135,16 @@ namespace CloudReader.Tests
                 Assert.Equal(new[] { "First" }, l_objAccount.Mails.Select(m => m.Subject));
                 Mail l_objSkipped = (Mail)Assert.Single(l_objReader.GetSkippedMailList());
                 Assert.Equal("2-0", l_objSkipped.m_objMailID.m_strMailID);
+
+                // once the server gives the mail again, GetSkippedMailList downloads it whole
+                l_objAccount.Restart();
+                l_objAccount.Clear();
+                Assert.Empty(l_objReader.GetSkippedMailList());
+                Mail l_objRetried = Assert.Single(l_objAccount.Mails);
+                Assert.Equal("Second", l_objRetried.Subject);
+                string l_strEml = File.ReadAllText(l_objRetried.m_strEMLFilePath);
+                Assert.StartsWith("From: ", l_strEml);
+                Assert.DoesNotContain("FETCH", l_strEml);
             }
         }
 

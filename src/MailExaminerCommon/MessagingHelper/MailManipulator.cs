@@ -17,10 +17,13 @@ namespace TORTEZA.MessagingHelper
         public event AttachmentFound1 eGetAttachment;
 
         /// <summary>
-        /// Map the headers of the .eml file onto m_objMail and raise eGetAttachment for each attachment.
+        /// Map the headers of the .eml file onto m_objMail and raise eGetAttachment for each attachment;
+        /// an empty .eml (a mail that failed to download) is a mail with no subject and no attachments.
         /// </summary>
         public void MailHeaderPropertiesMapping(string p_strEmlFile, string p_strFolderPath, string p_strDestinationPath, AttachFilterOptions p_objFilterOptions)
         {
+            if (new FileInfo(p_strEmlFile).Length == 0)
+                return;
             MimeMessage l_objMessage = MimeMessage.Load(p_strEmlFile);
             m_objMail.Subject = l_objMessage.Subject;
             int l_iIndex = 0;
