@@ -1234,7 +1234,7 @@ namespace TORTEZA.WebMailReader
                                 recvResult.isMailProper = false;
                             }
 
-                            m = ProcessMail(destinationEMLPath, folderPath, mailid, true, null, downLoadParams.DownloadOnlyHeaders, mailProcessing, out b, recvResult.isMailProper, uid);
+                            m = ProcessMail(destinationEMLPath, folderPath, mailid, true, null, downLoadParams.DownloadOnlyHeaders, mailProcessing, out b, recvResult.isMailProper && recvResult.result, uid);
 
                             if (eGetMail != null && b != false && m != null && !bStopProcess && recvResult.isMailProper && recvResult.result)
                             {
@@ -1332,7 +1332,7 @@ namespace TORTEZA.WebMailReader
 
                                 if (tcpClient != null && tcpClient.Connected)
                                 {
-                                    res = retryDownloading(mailStatus.UID, mailStatus.FolderName, mailStatus.EMLPath, ref sslGlobalStream);
+                                    res = retryDownloading(mailStatus.UID, mailStatus.FolderName, mailStatus.EMLPath, ref sslStream);
                                     if (res != null)
                                     {
                                         mailProcessing = new MailManipulator();
@@ -1346,7 +1346,7 @@ namespace TORTEZA.WebMailReader
                                         mailid = new MailID(m_objMailbox.m_objMailboxID.m_strReaderID, m_objMailbox.m_objMailboxID.m_strMailboxID, p_folderId.m_strFolderID, strEmailUniqueId);
                                         // parse for mail header 
                                         isSuccess = false;
-                                        m = ProcessMail(mailStatus.EMLPath, folderPath, mailid, true, null, downLoadParams.DownloadOnlyHeaders, mailProcessing, out isSuccess, res.isMailProper, mailStatus.UID);
+                                        m = ProcessMail(mailStatus.EMLPath, folderPath, mailid, true, null, downLoadParams.DownloadOnlyHeaders, mailProcessing, out isSuccess, res.isMailProper && res.result, mailStatus.UID);
 
                                         if (eGetMail != null)
                                         {

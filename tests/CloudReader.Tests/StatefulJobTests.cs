@@ -133,6 +133,9 @@ namespace CloudReader.Tests
                 l_objReader.Scan(TestAccount.Scan());
 
                 Assert.Equal(new[] { "First" }, l_objAccount.Mails.Select(m => m.Subject));
+                // the scan retried the skipped mail on its own session, which it closed: deleting logs in anew
+                l_objReader.DeleteServerMails();
+                Assert.Equal(new long[] { 2 }, l_objAccount.Server.FindFolder("INBOX").Messages.Select(m => m.Uid));
                 Mail l_objSkipped = (Mail)Assert.Single(l_objReader.GetSkippedMailList());
                 Assert.Equal("2-0", l_objSkipped.m_objMailID.m_strMailID);
 
