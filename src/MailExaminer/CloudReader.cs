@@ -41,6 +41,7 @@ namespace TORTEZA.WebMailReader
         DownloadParams downLoadParams;
         bool bStopProcess = false;
         ManualResetEvent StopingEvent;
+        int m_RunningJobsCount = 0;
         int LastPercentage = 0;
         bool isUse_Max_Value = true;
         int ThrottleValue;
@@ -300,6 +301,7 @@ namespace TORTEZA.WebMailReader
             bool isCloseConnectionProperly = true;
             bool isNetwork = true;
             LastErrorCode = ErrorCode_Messages.Other;
+            Interlocked.Increment(ref m_RunningJobsCount);
             try
             {
                 m_objLogFile.LogInformation(CLASS_NAME + " " + func + " In Resume Method.");
@@ -440,6 +442,7 @@ namespace TORTEZA.WebMailReader
                     closeTCPConnection();
                 }
 
+                Interlocked.Decrement(ref m_RunningJobsCount);
                 if (bStopProcess == true)
                     StopingEvent.Set();
             }
@@ -512,6 +515,7 @@ namespace TORTEZA.WebMailReader
             bool bDisconnected = false;
             bool isCloseConnectionProperly = true;
             bool isNetwork = true;
+            Interlocked.Increment(ref m_RunningJobsCount);
             try
             {
                 m_objLogFile.LogInformation(CLASS_NAME + func + "In StartDownloadingMails method.");
@@ -661,6 +665,7 @@ namespace TORTEZA.WebMailReader
                     closeTCPConnection();
                 }
 
+                Interlocked.Decrement(ref m_RunningJobsCount);
                 if (bStopProcess == true)
                     StopingEvent.Set();
             }
@@ -3023,6 +3028,7 @@ namespace TORTEZA.WebMailReader
             Mail mail = null;
             MailID mid = null;
             ClsFolderCompletion folder = null;
+            Interlocked.Increment(ref m_RunningJobsCount);
             try
             {
                 folder = new ClsFolderCompletion();
@@ -3062,6 +3068,7 @@ namespace TORTEZA.WebMailReader
             }
             finally
             {
+                Interlocked.Decrement(ref m_RunningJobsCount);
                 if (bStopProcess == true)
                     StopingEvent.Set();
             }
@@ -3103,6 +3110,7 @@ namespace TORTEZA.WebMailReader
             bool bDisconnected = false;
             bool isConnected = false;
             bool ResumeDownloading = false;
+            Interlocked.Increment(ref m_RunningJobsCount);
             try
             {
                 m_objLogFile.LogInformation("DownloadSelectedFolderMails ::::Error Set as : :: Other");
@@ -3195,6 +3203,7 @@ namespace TORTEZA.WebMailReader
                         LastErrorCode = ErrorCode_Messages.DownloadingStopExplicitly;
                     }
                 }
+                Interlocked.Decrement(ref m_RunningJobsCount);
                 if (bStopProcess == true)
                     StopingEvent.Set();
             }
@@ -3249,6 +3258,7 @@ namespace TORTEZA.WebMailReader
             AttachFilterOptions filterOption = null;
             bool properMail = false;
             string uid = null;
+            Interlocked.Increment(ref m_RunningJobsCount);
             try
             {
                 if (bStopProcess)
@@ -3302,6 +3312,7 @@ namespace TORTEZA.WebMailReader
             }
             finally
             {
+                Interlocked.Decrement(ref m_RunningJobsCount);
                 if (bStopProcess == true)
                     StopingEvent.Set();
             }
@@ -3970,7 +3981,8 @@ namespace TORTEZA.WebMailReader
             {
                 StopingEvent = new System.Threading.ManualResetEvent(false);
                 bStopProcess = true;
-                StopingEvent.WaitOne();
+                if (Interlocked.CompareExchange(ref m_RunningJobsCount, 0, 0) > 0)
+                    StopingEvent.WaitOne();
             }
             return true;
         }

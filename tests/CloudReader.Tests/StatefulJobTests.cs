@@ -177,6 +177,11 @@ namespace CloudReader.Tests
                 l_objReader.Scan(TestAccount.Scan());
                 Assert.Equal(3, l_objAccount.Mails.Count);
                 Assert.Equal(ErrorCode_Messages.DownloadCompleted, TestAccount.ResultOf(l_objReader));
+
+                // with nothing running, a stop returns at once
+                Thread l_objIdleStopper = new Thread(() => l_objReader.StopProcess()) { IsBackground = true };
+                l_objIdleStopper.Start();
+                Assert.True(l_objIdleStopper.Join(5000));
             }
         }
     }
