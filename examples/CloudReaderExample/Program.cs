@@ -30,6 +30,7 @@ namespace CloudReaderExample
             {
                 CreateParam l_objParams = new CreateParam();
                 l_objParams.m_strDeSerialiseFilePath = l_strStateFile;
+                l_objParams.Password = args[3];
                 l_objReader = (ICloudReader)l_objFactory.CreateInstance(l_objParams, READER_KEY);
             }
             else

@@ -122,8 +122,12 @@ namespace TORTEZA.WebMailReader
                 throw new ArgumentNullException(p_oParams.m_strDeSerialiseFilePath);
             }
 
-            //DeSerialize 
-            DeSerialize(p_oParams.m_strDeSerialiseFilePath);
+            //DeSerialize: the saved state holds no password, the host gives it
+            m_sPassword = p_oParams.Password;
+            if (!DeSerialize(p_oParams.m_strDeSerialiseFilePath))
+            {
+                throw new ArgumentException(p_oParams.m_strDeSerialiseFilePath);
+            }
 
             //assign the todls properties
 
@@ -3435,6 +3439,7 @@ namespace TORTEZA.WebMailReader
             Stream str = null;
             BinaryFormatter binaryFormat = null;
             string tDestinationPath = null;
+            string tPassword = null;
             try
             {
                 m_objLogFile.LogError(CLASS_NAME, func, "In DeSerialize Method.");
@@ -3460,11 +3465,13 @@ namespace TORTEZA.WebMailReader
                 this.hostName = (string)binaryFormat.Deserialize(str);
                 this.PortNumber = (int)binaryFormat.Deserialize(str);
                 this.m_sUserName = (string)binaryFormat.Deserialize(str);
-                this.m_sPassword = (string)binaryFormat.Deserialize(str);
+                tPassword = (string)binaryFormat.Deserialize(str);
                 this.bIsApplyThrottling = (bool)binaryFormat.Deserialize(str);
                 this.InvalidMailList = (Dictionary<string, ImproperMailInfo>)binaryFormat.Deserialize(str);
                 if (string.IsNullOrEmpty(DestinationPath))
                     DestinationPath = tDestinationPath;
+                if (string.IsNullOrEmpty(m_sPassword))
+                    m_sPassword = tPassword;
                 return true;
             }
             catch (Exception ex)
@@ -3956,7 +3963,7 @@ namespace TORTEZA.WebMailReader
                 binaryFormat.Serialize(str, this.hostName);
                 binaryFormat.Serialize(str, this.PortNumber);
                 binaryFormat.Serialize(str, this.m_sUserName);
-                binaryFormat.Serialize(str, this.m_sPassword);
+                binaryFormat.Serialize(str, string.Empty); // the password is not saved
                 binaryFormat.Serialize(str, this.bIsApplyThrottling);
                 binaryFormat.Serialize(str, this.InvalidMailList);
                 return true;

@@ -23,11 +23,12 @@ namespace CloudReader.Tests
                 l_objReader.Scan(TestAccount.Scan());
                 string l_strState = Path.Combine(l_objAccount.Destination, "state.bin");
                 Assert.True(l_objReader.Serialize(l_strState));
+                Assert.DoesNotContain(TestAccount.PASSWORD, System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(l_strState)));
                 l_objAccount.AddFile("INBOX/03-new.eml", TestAccount.MailText("New mail", "Wed, 9 Dec 2026 08:00:00 +0000", "New."));
                 l_objAccount.Restart();
                 l_objAccount.Clear();
 
-                IReader2 l_objRestored = l_objAccount.Listen(new CloudReaderFactory().CreateInstance(new CreateParam { m_strDeSerialiseFilePath = l_strState }, TestAccount.KEY));
+                IReader2 l_objRestored = l_objAccount.Listen(new CloudReaderFactory().CreateInstance(new CreateParam { m_strDeSerialiseFilePath = l_strState, Password = TestAccount.PASSWORD }, TestAccount.KEY));
                 Assert.True(l_objRestored.Resume());
 
                 Assert.Equal(new[] { "New mail" }, l_objAccount.Mails.Select(m => m.Subject));

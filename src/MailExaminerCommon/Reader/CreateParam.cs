@@ -8,5 +8,9 @@ namespace TORTEZA.Reader
         public string m_strDeSerialiseFilePath;
         public string m_strDestinationPath;
         public string UserName;
+        /// <summary>
+        /// The account's password: the saved state does not hold it.
+        /// </summary>
+        public string Password;
     }
 }

@@ -16,8 +16,9 @@ namespace TORTEZA.WebMailReader
                 l_objMailBoxReader = new CloudMailReader(p_objCreateInstanceParams, p_strkey);
                 return l_objMailBoxReader;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CloudMailReader.m_objLogFile.LogError("CloudReaderFactory", "CreateInstance", ex);
                 return l_objMailBoxReader;
             }
         }
@@ -30,8 +31,9 @@ namespace TORTEZA.WebMailReader
                 l_objMailBoxReader = new CloudMailReader(p_objCreateInstanceParams, p_strkey);
                 return l_objMailBoxReader;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CloudMailReader.m_objLogFile.LogError("CloudReaderFactory", "CreateInstance", ex);
                 return l_objMailBoxReader;
             }
         }
