@@ -587,7 +587,7 @@ namespace TORTEZA.WebMailReader
                         if (downLoadParams.IsDeleteTheServerMails && !bDisconnected)
                             DeleteDownloadedMails(ssl);
 
-                        if (!tcpClient.Connected)
+                        if (tcpClient.Connected)
                         {
                             logout(ssl, 1);
                             if (ssl != null)
@@ -729,7 +729,10 @@ namespace TORTEZA.WebMailReader
                     {
                         // delete the downlaoded mails..
                         DeleteDownloadedMails(ssl);
+                        logout(ssl, 1);
                     }
+                    ssl.Close();
+                    closeTCPConnection();
                 }
                 else
                 {
@@ -1930,7 +1933,7 @@ namespace TORTEZA.WebMailReader
                     }
                     recvResult.ssl = sslStream;
                     recvResult.bAppendDataTofile = false;
-                    Succeess_String = receiveResponse(recvResult);
+                    Succeess_String = receiveResponse(recvResult) ?? string.Empty;
 
                     if (string.IsNullOrEmpty(Succeess_String) && !Succeess_String.Contains("FETCH") && !Succeess_String.Contains("$ OK Success") && !UidList_Retried)
                     {
@@ -2321,6 +2324,10 @@ namespace TORTEZA.WebMailReader
                     {
                         run.Append(orgchar);
                     }
+                }
+                if (run.Length > 0)
+                {
+                    sb.Append(Encoding.UTF8.GetString(Encoding.UTF7.GetBytes(run.ToString())).Replace('/', ',').Replace('+', '&'));
                 }
             }
             catch (Exception)
@@ -2835,6 +2842,8 @@ namespace TORTEZA.WebMailReader
                 param.result = false;
                 ReadMore = false;
                 param.RetryDownloading = true;
+                if (sw != null)
+                    sw.Dispose();
             }
             m_objLogFile.LogInformation("Out GetDownloadString1 :: ");
         }
@@ -3159,6 +3168,10 @@ namespace TORTEZA.WebMailReader
                 {
                     isConnected = true;
                     sslGlobalStream = ssl;
+                }
+                else
+                {
+                    ssl.Close();
                 }
 
                 if (isConnected)
