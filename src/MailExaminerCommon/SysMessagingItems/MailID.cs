@@ -18,11 +18,11 @@ namespace TORTEZA.SysMessagingItems
         }
 
         /// <summary>
-        /// Unique id of the mail: reader, mailbox, folder and mail ids joined.
+        /// Unique id of the mail: reader, mailbox, folder and mail ids joined, each escaped so that it holds no separator.
         /// </summary>
         public string GetUniqueID()
         {
-            return string.Join(SEPARATOR, m_objFolderID.m_objMailboxId.m_strReaderID, m_objFolderID.m_objMailboxId.m_strMailboxID, m_objFolderID.m_strFolderID, m_strMailID);
+            return string.Join(SEPARATOR, Array.ConvertAll(new[] { m_objFolderID.m_objMailboxId.m_strReaderID, m_objFolderID.m_objMailboxId.m_strMailboxID, m_objFolderID.m_strFolderID, m_strMailID }, p => Uri.EscapeDataString(p ?? string.Empty)));
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace TORTEZA.SysMessagingItems
         /// </summary>
         public static MailID GetMailIDObject(string p_strUniqueID)
         {
-            string[] l_arrParts = p_strUniqueID.Split(SEPARATOR);
+            string[] l_arrParts = Array.ConvertAll(p_strUniqueID.Split(SEPARATOR), p => Uri.UnescapeDataString(p));
             return new MailID(l_arrParts[0], l_arrParts[1], l_arrParts[2], l_arrParts[3]);
         }
     }
