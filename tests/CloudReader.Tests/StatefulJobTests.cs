@@ -23,7 +23,7 @@ namespace CloudReader.Tests
                 l_objReader.Scan(TestAccount.Scan());
                 string l_strState = Path.Combine(l_objAccount.Destination, "state.bin");
                 Assert.True(l_objReader.Serialize(l_strState));
-                Assert.DoesNotContain(TestAccount.PASSWORD, System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(l_strState)));
+                Assert.DoesNotContain(TestAccount.PASSWORD, File.ReadAllText(l_strState));
                 l_objAccount.AddFile("INBOX/03-new.eml", TestAccount.MailText("New mail", "Wed, 9 Dec 2026 08:00:00 +0000", "New."));
                 l_objAccount.Restart();
                 l_objAccount.Clear();
