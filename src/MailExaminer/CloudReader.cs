@@ -2676,7 +2676,7 @@ namespace TORTEZA.WebMailReader
                 }
 
                 bool ReadMore;
-                GetDownloadedString1(responseParams, out ReadMore);
+                GetDownloadedString(responseParams, out ReadMore);
 
 
             }
@@ -2696,7 +2696,7 @@ namespace TORTEZA.WebMailReader
         /// <param name="param">Command, stream and result holder</param>
         /// <param name="ReadMore">Flag to do you need to read more</param>
         /// <returns></returns>
-        private void GetDownloadedString1(ReceiveResponseParams param, out bool ReadMore)
+        private void GetDownloadedString(ReceiveResponseParams param, out bool ReadMore)
         {
             string func = "[ GetDownloadedString ] ";
             byte[] serverData;
@@ -2845,7 +2845,7 @@ namespace TORTEZA.WebMailReader
                 if (sw != null)
                     sw.Dispose();
             }
-            m_objLogFile.LogInformation("Out GetDownloadString1 :: ");
+            m_objLogFile.LogInformation("Out GetDownloadedString :: ");
         }
 
         /// <summary>
