@@ -768,7 +768,7 @@ namespace TORTEZA.WebMailReader
                     {
                         for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                         {
-                            if (RETRY_Connection(ref sslStream))
+                            if (ReconnectAndLogin(ref sslStream))
                                 break;
                         }
 
@@ -794,7 +794,7 @@ namespace TORTEZA.WebMailReader
                                     bretry = false;
                                     for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
                                     {
-                                        if (RETRY_Connection(ref recvResult.ssl))
+                                        if (ReconnectAndLogin(ref recvResult.ssl))
                                         {
                                             bretry = true;
                                             break;
@@ -813,7 +813,7 @@ namespace TORTEZA.WebMailReader
                                     {
                                         for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
                                         {
-                                            if (RETRY_Connection(ref recvResult.ssl))
+                                            if (ReconnectAndLogin(ref recvResult.ssl))
                                             {
                                                 bretry = true;
                                                 break;
@@ -871,7 +871,7 @@ namespace TORTEZA.WebMailReader
                         {
                             for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                             {
-                                if (RETRY_Connection(ref sslStream))
+                                if (ReconnectAndLogin(ref sslStream))
                                     break;
                             }
 
@@ -888,7 +888,7 @@ namespace TORTEZA.WebMailReader
 
                             for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
                             {
-                                if (RETRY_Connection(ref sslStream))
+                                if (ReconnectAndLogin(ref sslStream))
                                 {
                                     bretry = true;
                                     break;
@@ -917,7 +917,7 @@ namespace TORTEZA.WebMailReader
 
                         for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
                         {
-                            if (RETRY_Connection(ref sslStream))
+                            if (ReconnectAndLogin(ref sslStream))
                             {
                                 retry = true;
                                 break;
@@ -1448,15 +1448,15 @@ namespace TORTEZA.WebMailReader
         /// </summary>
         /// <param name="sslStream"></param>
         /// <returns></returns>
-        private bool RETRY_Connection(ref SslStream sslStream)
+        private bool ReconnectAndLogin(ref SslStream sslStream)
         {
             bool result = false;
             try
             {
-                m_objLogFile.LogInformation(CLASS_NAME + "  --RETRY_Connection-- In RETRY_Connection method.");
+                m_objLogFile.LogInformation(CLASS_NAME + "  --ReconnectAndLogin-- In ReconnectAndLogin method.");
                 if (!InternetConnectionCheck())
                 {
-                    m_objLogFile.LogInformation(CLASS_NAME + "  --RETRY_Connection-- Network not available.");
+                    m_objLogFile.LogInformation(CLASS_NAME + "  --ReconnectAndLogin-- Network not available.");
                     return false;
                 }
                 CreateTcpClient(1);
@@ -1474,9 +1474,9 @@ namespace TORTEZA.WebMailReader
             }
             catch (Exception _Exception)
             {
-                m_objLogFile.LogError(CLASS_NAME, " [RETRY_Connection] ", _Exception);
+                m_objLogFile.LogError(CLASS_NAME, " [ReconnectAndLogin] ", _Exception);
             }
-            m_objLogFile.LogInformation(CLASS_NAME + "  --RETRY_Connection-- Out RETRY_Connection method.");
+            m_objLogFile.LogInformation(CLASS_NAME + "  --ReconnectAndLogin-- Out ReconnectAndLogin method.");
             return result;
         }
 
@@ -1492,7 +1492,7 @@ namespace TORTEZA.WebMailReader
             {
                 m_objLogFile.LogInformation(CLASS_NAME + "  --retryConnection-- In retryConnection method.");
                 // lets start the new connection..
-                if (RETRY_Connection(ref sslStream))
+                if (ReconnectAndLogin(ref sslStream))
                 {
                     recvResult = null;
                     recvResult = new ReceiveResponseParams();
@@ -1532,7 +1532,7 @@ namespace TORTEZA.WebMailReader
                 }
                 else
                 {
-                    isRetry = RETRY_Connection(ref sslStream);
+                    isRetry = ReconnectAndLogin(ref sslStream);
                 }
 
                 if (isRetry)
@@ -1648,7 +1648,7 @@ namespace TORTEZA.WebMailReader
                     bool bRetry = false;
                     for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
                     {
-                        if (RETRY_Connection(ref sslStream))
+                        if (ReconnectAndLogin(ref sslStream))
                         {
                             bRetry = true;
                             break;
@@ -1676,7 +1676,7 @@ namespace TORTEZA.WebMailReader
                     bool bRetry = false;
                     for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
                     {
-                        if (RETRY_Connection(ref sslStream))
+                        if (ReconnectAndLogin(ref sslStream))
                         {
                             bRetry = true;
                             break;
@@ -3066,7 +3066,7 @@ namespace TORTEZA.WebMailReader
                                 break;
                             mid = null;
                             mid = MailID.GetMailIDObject(MailIds);
-                            mail = ProcessMAIL(p_objGetParams, mid);
+                            mail = ProcessDownloadedMail(p_objGetParams, mid);
                             if (mail != null && eGetMail != null)
                             {
                                 eGetMail(mail); res++;
@@ -3077,7 +3077,7 @@ namespace TORTEZA.WebMailReader
             }
             catch (Exception _Exception)
             {
-                m_objLogFile.LogError(CLASS_NAME, " [ProcessMail] ", _Exception);
+                m_objLogFile.LogError(CLASS_NAME, " [processFolderItems] ", _Exception);
             }
             finally
             {
@@ -3257,16 +3257,16 @@ namespace TORTEZA.WebMailReader
         /// <returns></returns>
         public Mail GetMail(GetParams p_objGetParams, MailID p_objMailId)
         {
-            return ProcessMAIL(p_objGetParams, p_objMailId);
+            return ProcessDownloadedMail(p_objGetParams, p_objMailId);
         }
 
         /// <summary>
-        /// Download the mail using the mailid..
+        /// Process the downloaded mail of the mail id..
         /// </summary>
         /// <param name="p_objGetParams"></param>
         /// <param name="p_objMailId"></param>
         /// <returns></returns>
-        private Mail ProcessMAIL(GetParams p_objGetParams, MailID p_objMailId)
+        private Mail ProcessDownloadedMail(GetParams p_objGetParams, MailID p_objMailId)
         {
             Mail mail = null;
             string uniqueId = null;
@@ -3325,7 +3325,7 @@ namespace TORTEZA.WebMailReader
             }
             catch (Exception _Exception)
             {
-                m_objLogFile.LogError(CLASS_NAME, " [ProcessMail] ", _Exception);
+                m_objLogFile.LogError(CLASS_NAME, " [ProcessDownloadedMail] ", _Exception);
             }
             finally
             {
@@ -3355,7 +3355,7 @@ namespace TORTEZA.WebMailReader
             {
                 if (bStopProcess)
                     break;
-                mail = ProcessMAIL(p_objGetParams, mid);
+                mail = ProcessDownloadedMail(p_objGetParams, mid);
                 if (eGetMail != null && mail != null)
                 {
                     res++;
@@ -3615,7 +3615,7 @@ namespace TORTEZA.WebMailReader
         /// <returns></returns>
         public Mail GetMail(MailID p_objMailId)
         {
-            return ProcessMAIL(null, p_objMailId);
+            return ProcessDownloadedMail(null, p_objMailId);
         }
 
         /// <summary>
@@ -3631,7 +3631,7 @@ namespace TORTEZA.WebMailReader
             {
                 if (bStopProcess)
                     break;
-                mail = ProcessMAIL(null, mid);
+                mail = ProcessDownloadedMail(null, mid);
                 if (eGetMail != null && mail != null && !bStopProcess)
                 {
                     res++;
