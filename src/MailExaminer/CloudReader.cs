@@ -25,7 +25,7 @@ namespace TORTEZA.WebMailReader
 {
     public class CloudMailReader : ICloudReader
     {
-        #region Date Members
+        #region Data Members
 
         public static ExceptionLogger m_objLogFile = new ExceptionLogger("CloudReader");
         public string CLASS_NAME = "CloudMailReader";
@@ -51,7 +51,7 @@ namespace TORTEZA.WebMailReader
         long DEFAULT_KBPS = 5120;
         float DEFAULT_PERCENT = 100;
         int m_NumberOf_Zero_Bytes_occur = 0;
-        int RECEIVE_tIMEOUT = 2000;
+        int RECEIVE_TIMEOUT = 2000;
         int DETECT_BAD_DATA_ATTEMPT_COUNT = 3;
         int RETRY_DOWNLOADING_COUNT = 3;
         ErrorCode_Messages LastErrorCode;
@@ -146,8 +146,8 @@ namespace TORTEZA.WebMailReader
             m_ReaderGuid = Guid.NewGuid();
             if (string.IsNullOrEmpty(m_sUserName)) return;
             if (string.IsNullOrEmpty(m_sPassword)) return;
-            MailboxID p_objMailboxID = new MailboxID(m_ReaderGuid.ToString(), Guid.NewGuid().ToString());
-            m_objMailbox = new Mailbox(p_objMailboxID, m_sUserName);
+            MailboxID mailboxId = new MailboxID(m_ReaderGuid.ToString(), Guid.NewGuid().ToString());
+            m_objMailbox = new Mailbox(mailboxId, m_sUserName);
         }
 
         #endregion Constructors
@@ -332,7 +332,7 @@ namespace TORTEZA.WebMailReader
                 if (isUse_Max_Value)
                     tcpClient.ReceiveTimeout = int.MaxValue;
                 else
-                    tcpClient.ReceiveTimeout = RECEIVE_tIMEOUT;
+                    tcpClient.ReceiveTimeout = RECEIVE_TIMEOUT;
                 ssl = new SslStream(tcpClient.GetStream());
                 ssl.ReadTimeout = 60000;
 
@@ -533,7 +533,7 @@ namespace TORTEZA.WebMailReader
                 if (isUse_Max_Value)
                     tcpClient.ReceiveTimeout = int.MaxValue;
                 else
-                    tcpClient.ReceiveTimeout = RECEIVE_tIMEOUT;
+                    tcpClient.ReceiveTimeout = RECEIVE_TIMEOUT;
                 ssl = new SslStream(tcpClient.GetStream());
                 ssl.ReadTimeout = 60000;
 
@@ -722,7 +722,7 @@ namespace TORTEZA.WebMailReader
                     if (isUse_Max_Value)
                         tcpClient.ReceiveTimeout = int.MaxValue;
                     else
-                        tcpClient.ReceiveTimeout = RECEIVE_tIMEOUT;
+                        tcpClient.ReceiveTimeout = RECEIVE_TIMEOUT;
                     ssl = new SslStream(tcpClient.GetStream());
                     ssl.ReadTimeout = 60000;
                     if (AuthenticateAndLogin(ref ssl))
@@ -792,7 +792,7 @@ namespace TORTEZA.WebMailReader
                                 if (!tcpClient.Connected || !recvResult.ssl.CanWrite)
                                 {
                                     bretry = false;
-                                    for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
+                                    for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                                     {
                                         if (ReconnectAndLogin(ref recvResult.ssl))
                                         {
@@ -811,7 +811,7 @@ namespace TORTEZA.WebMailReader
                                     receiveResponse(recvResult);
                                     if (recvResult.isForceFullyCloseConnection)
                                     {
-                                        for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
+                                        for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                                         {
                                             if (ReconnectAndLogin(ref recvResult.ssl))
                                             {
@@ -886,7 +886,7 @@ namespace TORTEZA.WebMailReader
                         {
                             bretry = false;
 
-                            for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
+                            for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                             {
                                 if (ReconnectAndLogin(ref sslStream))
                                 {
@@ -915,7 +915,7 @@ namespace TORTEZA.WebMailReader
                     {
                         bool retry = false;
 
-                        for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
+                        for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                         {
                             if (ReconnectAndLogin(ref sslStream))
                             {
@@ -1239,16 +1239,16 @@ namespace TORTEZA.WebMailReader
 
                             mailid = new MailID(m_objMailbox.m_objMailboxID.m_strReaderID, m_objMailbox.m_objMailboxID.m_strMailboxID, p_folderId.m_strFolderID, strEmailUniqueId);
                             // parse for mail header 
-                            bool b = false;
+                            bool isMailProcessed = false;
                             if (!File.Exists(destinationEMLPath))
                             {
                                 m_objLogFile.LogInformation("Eml file is not present.");
                                 recvResult.isMailProper = false;
                             }
 
-                            m = ProcessMail(destinationEMLPath, folderPath, mailid, true, null, downLoadParams.DownloadOnlyHeaders, mailProcessing, out b, recvResult.isMailProper && recvResult.result, uid);
+                            m = ProcessMail(destinationEMLPath, folderPath, mailid, true, null, downLoadParams.DownloadOnlyHeaders, mailProcessing, out isMailProcessed, recvResult.isMailProper && recvResult.result, uid);
 
-                            if (eGetMail != null && b != false && m != null && !bStopProcess && recvResult.isMailProper && recvResult.result)
+                            if (eGetMail != null && isMailProcessed && m != null && !bStopProcess && recvResult.isMailProper && recvResult.result)
                             {
                                 m_objLogFile.LogInformation(CLASS_NAME + " ProcessMail Raise mail event.");
                                 eGetMail(m);
@@ -1261,28 +1261,28 @@ namespace TORTEZA.WebMailReader
                                 }
                             }
                             else
-                                b = false;//added to avoid creating error list
+                                isMailProcessed = false;//added to avoid creating error list
                             // added because not a proper mail
-                            if (!recvResult.isMailProper || !b)
+                            if (!recvResult.isMailProper || !isMailProcessed)
                             {
                                 if (m != null)
                                 {
-                                    ImproperMailInfo m_Mali = new ImproperMailInfo();
+                                    ImproperMailInfo improperMail = new ImproperMailInfo();
                                     string key = null;
                                     try
                                     {
-                                        m_Mali.EMLPath = m.m_strEMLFilePath;
-                                        m_Mali.Subject = m.Subject;
-                                        m_Mali.UID = uid;
-                                        m_Mali.FolderName = folderName;
-                                        m_Mali.FolderId = p_folderId;
-                                        m_Mali.FolderPath = m.m_strFolderPath;
+                                        improperMail.EMLPath = m.m_strEMLFilePath;
+                                        improperMail.Subject = m.Subject;
+                                        improperMail.UID = uid;
+                                        improperMail.FolderName = folderName;
+                                        improperMail.FolderId = p_folderId;
+                                        improperMail.FolderPath = m.m_strFolderPath;
                                         key = mailid.GetUniqueID();
                                         if (!InvalidMailList.ContainsKey(key))
                                         {
                                             // adding mail as improper mail to list
                                             m_objLogFile.LogError("Add mail to error list :: " + key, "", "From folder :: " + folderName);
-                                            InvalidMailList.Add(key, m_Mali);
+                                            InvalidMailList.Add(key, improperMail);
                                             key = null;
                                         }
                                     }
@@ -1295,7 +1295,7 @@ namespace TORTEZA.WebMailReader
 
                             if (folderList.ContainsKey(p_folderId.m_strFolderID))
                             {
-                                if (b)
+                                if (isMailProcessed)
                                     folderList[p_folderId.m_strFolderID].LastDownloadedUID = uid;
                             }
                         }
@@ -1422,19 +1422,19 @@ namespace TORTEZA.WebMailReader
         /// <param name="uid"></param>
         private void AddUidInvalidList(string folderName, FolderID p_folderId, string EmlFileName, MailID mailid, string uid)
         {
-            ImproperMailInfo m_Mali = new ImproperMailInfo();
+            ImproperMailInfo improperMail = new ImproperMailInfo();
             string key = null;
             try
             {
-                m_Mali.EMLPath = EmlFileName;
-                m_Mali.UID = uid;
-                m_Mali.FolderName = folderName;
-                m_Mali.FolderId = p_folderId;
-                m_Mali.FolderPath = folderName;
+                improperMail.EMLPath = EmlFileName;
+                improperMail.UID = uid;
+                improperMail.FolderName = folderName;
+                improperMail.FolderId = p_folderId;
+                improperMail.FolderPath = folderName;
                 key = mailid.GetUniqueID();
                 if (!InvalidMailList.ContainsKey(key))
                 {
-                    InvalidMailList.Add(key, m_Mali);
+                    InvalidMailList.Add(key, improperMail);
                     key = null;
                 }
             }
@@ -1463,7 +1463,7 @@ namespace TORTEZA.WebMailReader
                 if (isUse_Max_Value)
                     tcpClient.ReceiveTimeout = int.MaxValue;
                 else
-                    tcpClient.ReceiveTimeout = RECEIVE_tIMEOUT;
+                    tcpClient.ReceiveTimeout = RECEIVE_TIMEOUT;
                 sslStream = new SslStream(tcpClient.GetStream());
                 sslStream.ReadTimeout = 60000;
 
@@ -1646,7 +1646,7 @@ namespace TORTEZA.WebMailReader
                 if (recvResult.isForceFullyCloseConnection)
                 {
                     bool bRetry = false;
-                    for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
+                    for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                     {
                         if (ReconnectAndLogin(ref sslStream))
                         {
@@ -1674,7 +1674,7 @@ namespace TORTEZA.WebMailReader
                 if (recvResult.isForceFullyCloseConnection)
                 {
                     bool bRetry = false;
-                    for (int klop = 0; klop < RETRY_DOWNLOADING_COUNT; klop++)
+                    for (int kLoop = 0; kLoop < RETRY_DOWNLOADING_COUNT; kLoop++)
                     {
                         if (ReconnectAndLogin(ref sslStream))
                         {
@@ -1873,7 +1873,7 @@ namespace TORTEZA.WebMailReader
         /// <returns></returns>
         private Dictionary<string, string> GetUIDList(bool ResumeDownloading, string LastDownloadedUid, SslStream sslStream)
         {
-            string Succeess_String = null;
+            string ResultString = null;
             string[] UIDSplit = null;
             ReceiveResponseParams recvResult = null;
             Dictionary<string, string> uidList = null;
@@ -1915,9 +1915,9 @@ namespace TORTEZA.WebMailReader
                     {
                         if (!string.IsNullOrEmpty(LastDownloadedUid))
                         {
-                            int abc = Convert.ToInt32(LastDownloadedUid);
-                            abc++;
-                            recvResult.command = "$ UID SEARCH SINCE " + forDateBeforeResults + " BEFORE " + date_Before + " UID " + abc.ToString() + ":*\r\n";
+                            int nextUid = Convert.ToInt32(LastDownloadedUid);
+                            nextUid++;
+                            recvResult.command = "$ UID SEARCH SINCE " + forDateBeforeResults + " BEFORE " + date_Before + " UID " + nextUid.ToString() + ":*\r\n";
                             m_objLogFile.LogInformation(CLASS_NAME + " Command is " + recvResult.command);
                         }
                         else
@@ -1933,15 +1933,15 @@ namespace TORTEZA.WebMailReader
                     }
                     recvResult.ssl = sslStream;
                     recvResult.bAppendDataTofile = false;
-                    Succeess_String = receiveResponse(recvResult) ?? string.Empty;
+                    ResultString = receiveResponse(recvResult) ?? string.Empty;
 
-                    if (string.IsNullOrEmpty(Succeess_String) && !Succeess_String.Contains("FETCH") && !Succeess_String.Contains("$ OK Success") && !UidList_Retried)
+                    if (string.IsNullOrEmpty(ResultString) && !ResultString.Contains("FETCH") && !ResultString.Contains("$ OK Success") && !UidList_Retried)
                     {
                         UidList_Retried = true;
                         uidList = GetUIDList(ResumeDownloading, LastDownloadedUid, sslStream);
                         return uidList;
                     }
-                    else if (string.IsNullOrEmpty(Succeess_String))
+                    else if (string.IsNullOrEmpty(ResultString))
                     {
                         m_objLogFile.LogInformation("GetUIDList ::::Error Set as : :: ErrorCode_Messages.NetConnectionDisconnected");
                         LastErrorCode = ErrorCode_Messages.NetConnectionDisconnected;
@@ -1949,27 +1949,27 @@ namespace TORTEZA.WebMailReader
 
                     if (recvResult.result)
                     {
-                        if (Succeess_String.Contains("* SEARCH "))
+                        if (ResultString.Contains("* SEARCH "))
                         {
-                            Succeess_String = Succeess_String.Replace("* SEARCH ", "").Trim();
+                            ResultString = ResultString.Replace("* SEARCH ", "").Trim();
                         }
-                        if (Succeess_String.Contains("$ OK SEARCH completed (Success)"))
+                        if (ResultString.Contains("$ OK SEARCH completed (Success)"))
                         {
-                            Succeess_String = Succeess_String.Replace("$ OK SEARCH completed (Success)", "").Trim();
+                            ResultString = ResultString.Replace("$ OK SEARCH completed (Success)", "").Trim();
                         }
-                        Succeess_String = Succeess_String.Trim();
-                        if (Succeess_String.Contains("*"))
+                        ResultString = ResultString.Trim();
+                        if (ResultString.Contains("*"))
                         {
-                            Succeess_String = Succeess_String.Replace("*", "").Trim();
+                            ResultString = ResultString.Replace("*", "").Trim();
                         }
-                        if (Succeess_String.ToUpper().Contains("SEARCH"))
+                        if (ResultString.ToUpper().Contains("SEARCH"))
                         {
-                            Succeess_String = Succeess_String.ToUpper().Replace("SEARCH", "").Trim();
+                            ResultString = ResultString.ToUpper().Replace("SEARCH", "").Trim();
                         }
                         int Arr1_length = 0, Arr2_length = 0;
                         string[] UIDResult = null;
 
-                        UIDSplit = Regex.Split(Succeess_String, " ");
+                        UIDSplit = Regex.Split(ResultString, " ");
 
                         if (uidListArr1 != null)
                             Arr1_length = uidListArr1.Length;
@@ -2014,9 +2014,9 @@ namespace TORTEZA.WebMailReader
                     }
                     recvResult.ssl = sslStream;
                     recvResult.bAppendDataTofile = false;
-                    Succeess_String = receiveResponse(recvResult);
+                    ResultString = receiveResponse(recvResult);
 
-                    if (!string.IsNullOrEmpty(Succeess_String) && !Succeess_String.Contains("FETCH") && !Succeess_String.Contains("$ OK Success") && !UidList_Retried)
+                    if (!string.IsNullOrEmpty(ResultString) && !ResultString.Contains("FETCH") && !ResultString.Contains("$ OK Success") && !UidList_Retried)
                     {
                         UidList_Retried = true;
                         uidList = GetUIDList(ResumeDownloading, LastDownloadedUid, sslStream);
@@ -2030,13 +2030,13 @@ namespace TORTEZA.WebMailReader
                     recvResult.command = "$ UID FETCH 1:* (FLAGS UID)\r\n";
                     recvResult.ssl = sslStream;
                     recvResult.bAppendDataTofile = false;
-                    Succeess_String = receiveResponse(recvResult);
+                    ResultString = receiveResponse(recvResult);
                 }
 
-                if (!string.IsNullOrEmpty(Succeess_String))
+                if (!string.IsNullOrEmpty(ResultString))
                 {
                     uidList = new Dictionary<string, string>();
-                    UidArr = Regex.Split(Succeess_String, "FETCH");
+                    UidArr = Regex.Split(ResultString, "FETCH");
                 }
                 if (UidArr != null)
                 {
@@ -2348,7 +2348,7 @@ namespace TORTEZA.WebMailReader
             int index = 0;
             string Parent_folderPath = null;
             Folder folder = null;
-            FolderID p_objFolderID = null;
+            FolderID folderId = null;
             FolderID parentFolderId = null;
             string folderRemovedPath = null;
             FolderContainEntry folderEntry = null;
@@ -2395,17 +2395,17 @@ namespace TORTEZA.WebMailReader
                     folderRemovedPath = encodedFolder;
                 }
 
-                p_objFolderID = new FolderID(m_objMailbox.m_objMailboxID.m_strReaderID, m_objMailbox.m_objMailboxID.m_strMailboxID, key, FolderType.EMAIL);
+                folderId = new FolderID(m_objMailbox.m_objMailboxID.m_strReaderID, m_objMailbox.m_objMailboxID.m_strMailboxID, key, FolderType.EMAIL);
                 parentFolderId = generateFolderObject(Parent_folderPath);
                 if (bStopProcess)
                     return null;
                 if (parentFolderId == null)
                 {
-                    folder = new Folder(p_objFolderID, m_objMailbox.m_strMailboxName, m_objMailbox.m_objMailboxID.m_strMailboxID, folderRemovedPath);
+                    folder = new Folder(folderId, m_objMailbox.m_strMailboxName, m_objMailbox.m_objMailboxID.m_strMailboxID, folderRemovedPath);
                 }
                 else
                 {
-                    folder = new Folder(p_objFolderID, m_objMailbox.m_strMailboxName, parentFolderId.m_strFolderID, folderRemovedPath);
+                    folder = new Folder(folderId, m_objMailbox.m_strMailboxName, parentFolderId.m_strFolderID, folderRemovedPath);
                 }
                 folder.m_FolderType = FolderType.EMAIL;
 
@@ -2424,7 +2424,7 @@ namespace TORTEZA.WebMailReader
                 folderEntry = new FolderContainEntry();
                 folderEntry.foder = folder;
                 folderEntry.DownloadFolderName = ("\"" + FolderPath + "\"");
-                folderList.Add(p_objFolderID.m_strFolderID, folderEntry);
+                folderList.Add(folderId.m_strFolderID, folderEntry);
 
                 if (eGetFolder != null && !bStopProcess)
                 {
@@ -2442,7 +2442,7 @@ namespace TORTEZA.WebMailReader
             folderEntry = null;
             key = null;
             m_objLogFile.LogInformation(CLASS_NAME + " generateFolderObject Out generateFolderObject method.");
-            return p_objFolderID;
+            return folderId;
         }
 
         /// <summary>
@@ -2893,7 +2893,7 @@ namespace TORTEZA.WebMailReader
 
         private void GetAllFolders(SslStream ssl, ref List<string> mailBoxList)
         {
-            string funcName = " [ GetAllMailBoxes ] ";
+            string funcName = " [ GetAllFolders ] ";
             string[] MailBoxInfo = null;
             string mailInfoBeforeSplit = null;
             ReceiveResponseParams recvResult = null;
@@ -3119,7 +3119,7 @@ namespace TORTEZA.WebMailReader
             string downloadFolderName = string.Empty;
             string LastDownloadedUID = string.Empty;
             string folderPath = string.Empty;
-            CloudGetParams p_cloudGetParams = null;
+            CloudGetParams cloudGetParams = null;
             bool bDisconnected = false;
             bool isConnected = false;
             bool ResumeDownloading = false;
@@ -3144,22 +3144,22 @@ namespace TORTEZA.WebMailReader
                 }
 
                 // use this method for resume method.
-                p_cloudGetParams = (CloudGetParams)p_objGetParams;
+                cloudGetParams = (CloudGetParams)p_objGetParams;
                 if (p_objGetParams != null) // copy this data for resume purpose
                 {
-                    downLoadParams.FromFilterDate = p_cloudGetParams.FromFilterDate;
-                    downLoadParams.ToFilterDate = p_cloudGetParams.ToFilterDate;
-                    downLoadParams.IsUseTimeSloatThrottleList = p_cloudGetParams.IsUseTimeSloatThrottleList;
-                    downLoadParams.ThrottleValueList = p_cloudGetParams.ThrottleValueList;
-                    downLoadParams.DownloadOnlyHeaders = p_cloudGetParams.DownloadOnlyHeaders;
-                    downLoadParams.IsDeleteTheServerMails = p_cloudGetParams.IsDeleteTheServerMails;
+                    downLoadParams.FromFilterDate = cloudGetParams.FromFilterDate;
+                    downLoadParams.ToFilterDate = cloudGetParams.ToFilterDate;
+                    downLoadParams.IsUseTimeSloatThrottleList = cloudGetParams.IsUseTimeSloatThrottleList;
+                    downLoadParams.ThrottleValueList = cloudGetParams.ThrottleValueList;
+                    downLoadParams.DownloadOnlyHeaders = cloudGetParams.DownloadOnlyHeaders;
+                    downLoadParams.IsDeleteTheServerMails = cloudGetParams.IsDeleteTheServerMails;
                     CalcualteThrottling();
                 }
                 CreateTcpClient(1);
                 if (isUse_Max_Value)
                     tcpClient.ReceiveTimeout = int.MaxValue;
                 else
-                    tcpClient.ReceiveTimeout = RECEIVE_tIMEOUT;
+                    tcpClient.ReceiveTimeout = RECEIVE_TIMEOUT;
                 ssl = new SslStream(tcpClient.GetStream());
                 ssl.ReadTimeout = 1800000; //30 mins
 
@@ -3319,8 +3319,8 @@ namespace TORTEZA.WebMailReader
                             mailProcessing.m_objMail.UnRead = true;
                         flagString = null;
                     }
-                    bool b = false;
-                    mail = ProcessMail(emlFileName, folderList[p_objMailId.m_objFolderID.m_strFolderID].foder.m_folderPath, p_objMailId, false, filterOption, false, mailProcessing, out b, properMail, uid);
+                    bool isSuccess = false;
+                    mail = ProcessMail(emlFileName, folderList[p_objMailId.m_objFolderID.m_strFolderID].foder.m_folderPath, p_objMailId, false, filterOption, false, mailProcessing, out isSuccess, properMail, uid);
                 }
             }
             catch (Exception _Exception)
@@ -3693,7 +3693,7 @@ namespace TORTEZA.WebMailReader
                 {
                     if (ConfigurationManager.AppSettings["ReceiveTimeOut"] != null)
                     {
-                        RECEIVE_tIMEOUT = Convert.ToInt32(ConfigurationManager.AppSettings["ReceiveTimeOut"].ToString());
+                        RECEIVE_TIMEOUT = Convert.ToInt32(ConfigurationManager.AppSettings["ReceiveTimeOut"].ToString());
                     }
                 }
                 catch (Exception ex)
