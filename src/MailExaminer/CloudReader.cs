@@ -188,8 +188,7 @@ namespace TORTEZA.WebMailReader
                                 mailProcess.eGetAttachment += new AttachmentFound1(m_objMailManipulator_eGetAttachment);
                                 mailProcess.m_objMail = new Mail();
 
-                                string strEmailUniqueId = null;
-                                strEmailUniqueId = imc.UID + "-1";
+                                string strEmailUniqueId = imc.UID + "-1";
                                 mailProcess.m_objMail.UnRead = false;
 
                                 MailID emailId = new MailID(m_objMailbox.m_objMailboxID.m_strReaderID, m_objMailbox.m_objMailboxID.m_strMailboxID, imc.FolderId.m_strFolderID, strEmailUniqueId);
@@ -260,7 +259,7 @@ namespace TORTEZA.WebMailReader
 
                     case ErrorCode_Messages.DownloadCompleted:
                         ErrorMsg = " Download completed successfully.";
-                        returnCode = (int)ErrorCode_Messages.DownloadCompleted; ;
+                        returnCode = (int)ErrorCode_Messages.DownloadCompleted;
                         break;
                     case ErrorCode_Messages.LoginFailed:
                         ErrorMsg = " Incorrect password or Username entered. Please try again.";
@@ -777,7 +776,6 @@ namespace TORTEZA.WebMailReader
                     folderEntry = folderList[folderId];
                     if (folderEntry.MailList != null)
                     {
-                        recvResult = null;
                         recvResult = new ReceiveResponseParams();
                         recvResult.command = "$ SELECT " + folderEntry.DownloadFolderName + "\r\n";
                         recvResult.ssl = sslStream;
@@ -856,7 +854,6 @@ namespace TORTEZA.WebMailReader
                 if (Uid_InTrashList == null || Uid_InTrashList.Count == 0)
                     return;
 
-                recvResult = null;
                 recvResult = new ReceiveResponseParams();
                 recvResult.command = "$ SELECT \"[Gmail]/Trash\"\r\n";
                 recvResult.ssl = sslStream;
@@ -905,7 +902,6 @@ namespace TORTEZA.WebMailReader
                         }
                     }
 
-                    recvResult = null;
                     recvResult = new ReceiveResponseParams();
                     recvResult.command = "$ EXPUNGE\r\n";
                     recvResult.ssl = sslStream;
@@ -923,8 +919,6 @@ namespace TORTEZA.WebMailReader
                                 break;
                             }
                         }
-
-                        recvResult = new ReceiveResponseParams();
 
                         recvResult = new ReceiveResponseParams();
                         recvResult.command = "$ EXPUNGE\r\n";
@@ -1122,7 +1116,6 @@ namespace TORTEZA.WebMailReader
                         }
                         try
                         {
-                            destinationEMLPath = null;
                             destinationEMLPath = Path.Combine(DestinationPath, p_folderId.m_objMailboxId.m_strReaderID + p_folderId.m_strFolderID + uid) + ".eml";
 
                             try
@@ -1148,7 +1141,6 @@ namespace TORTEZA.WebMailReader
 
                             if (!downLoadParams.DownloadOnlyHeaders)
                             {
-                                recvResult = null;
                                 recvResult = new ReceiveResponseParams();
                                 if (!string.IsNullOrEmpty(downLoadParams.FromFilterDate) && !string.IsNullOrEmpty(downLoadParams.ToFilterDate))
                                 {
@@ -1195,7 +1187,6 @@ namespace TORTEZA.WebMailReader
                             }
                             else
                             {
-                                recvResult = null;
                                 recvResult = new ReceiveResponseParams();
                                 recvResult.command = "$ UID FETCH " + uid + " (FLAGS body[header])\r\n";
                                 recvResult.ssl = sslStream;
@@ -1212,7 +1203,6 @@ namespace TORTEZA.WebMailReader
 
                             if (UidList[uid].Equals(Flags.Unread.ToString()))
                             {
-                                recvResult = null;
                                 recvResult = new ReceiveResponseParams();
                                 recvResult.command = "$ UID STORE " + uid + " -FLAGS (\\Seen)\r\n";
                                 recvResult.ssl = sslStream;
@@ -1351,7 +1341,6 @@ namespace TORTEZA.WebMailReader
                                         mailProcessing.eGetAttachment += new AttachmentFound1(m_objMailManipulator_eGetAttachment);
                                         mailProcessing.m_objMail = new Mail();
 
-                                        strEmailUniqueId = null;
                                         strEmailUniqueId = mailStatus.UID + "-1";
                                         mailProcessing.m_objMail.UnRead = false;
 
@@ -1494,7 +1483,6 @@ namespace TORTEZA.WebMailReader
                 // lets start the new connection..
                 if (ReconnectAndLogin(ref sslStream))
                 {
-                    recvResult = null;
                     recvResult = new ReceiveResponseParams();
                     recvResult.command = "$ SELECT " + folderName + "\r\n";
                     recvResult.ssl = sslStream;
@@ -1581,7 +1569,6 @@ namespace TORTEZA.WebMailReader
             try
             {
                 // Download the mail header.
-                recvResult = null;
                 recvResult = new ReceiveResponseParams();
                 recvResult.command = "$ UID FETCH " + uid + " (FLAGS body[header])\r\n";
                 recvResult.ssl = sslStream;
@@ -1635,7 +1622,6 @@ namespace TORTEZA.WebMailReader
             string Uid = null;
             try
             {
-                recvResult = null;
 
                 //set as delted                
                 recvResult = new ReceiveResponseParams();
@@ -1663,7 +1649,6 @@ namespace TORTEZA.WebMailReader
                         ResultString = receiveResponse(recvResult);
                 }
 
-                recvResult = null;
 
                 //copy to trash folder..
                 recvResult = new ReceiveResponseParams();
@@ -1720,7 +1705,6 @@ namespace TORTEZA.WebMailReader
             string Uid = null;
             try
             {
-                recvResult = null;
 
                 //set as delted                
                 recvResult = new ReceiveResponseParams();
@@ -1729,7 +1713,6 @@ namespace TORTEZA.WebMailReader
                 recvResult.bAppendDataTofile = false;
                 ResultString = receiveResponse(recvResult);
 
-                recvResult = null;
 
                 //copy to trash folder..
                 recvResult = new ReceiveResponseParams();
@@ -1739,7 +1722,6 @@ namespace TORTEZA.WebMailReader
                 ResultString = receiveResponse(recvResult);
 
                 Uid = RetriveTheCopiedUID(ResultString);
-                recvResult = null;
 
                 // slected the folder..
                 recvResult = new ReceiveResponseParams();
@@ -1750,7 +1732,6 @@ namespace TORTEZA.WebMailReader
                 if (recvResult.result)
                 {
                     // set the UID as deleted..
-                    recvResult = null;
                     recvResult = new ReceiveResponseParams();
                     recvResult.command = "$ UID STORE " + Uid + " +FLAGS.silent (\\Deleted \\Seen)\r\n";
                     recvResult.ssl = sslStream;
@@ -1758,7 +1739,6 @@ namespace TORTEZA.WebMailReader
                     ResultString = receiveResponse(recvResult);
                 }
 
-                recvResult = null;
                 // expunge..
                 recvResult = new ReceiveResponseParams();
                 recvResult.command = "$ EXPUNGE\r\n";
@@ -1909,7 +1889,6 @@ namespace TORTEZA.WebMailReader
                     {
                     }
 
-                    recvResult = null;
                     recvResult = new ReceiveResponseParams();
                     if (ResumeDownloading)
                     {
@@ -1999,7 +1978,6 @@ namespace TORTEZA.WebMailReader
 
                 if (ResumeDownloading)
                 {
-                    recvResult = null;
                     recvResult = new ReceiveResponseParams();
                     //perform search for FLAGS
                     if (!string.IsNullOrEmpty(LastDownloadedUid))
@@ -2025,7 +2003,6 @@ namespace TORTEZA.WebMailReader
                 }
                 else
                 {
-                    recvResult = null;
                     recvResult = new ReceiveResponseParams();
                     recvResult.command = "$ UID FETCH 1:* (FLAGS UID)\r\n";
                     recvResult.ssl = sslStream;
@@ -2057,13 +2034,13 @@ namespace TORTEZA.WebMailReader
                             if (length == -1) continue;
                             arrItem = item.Substring(0, length);
                             arrItem = arrItem.Trim();
-                            if (arrItem.StartsWith('(' + "FLAGS"))
+                            if (arrItem.StartsWith("(FLAGS"))
                             {
                                 arrValues = Regex.Split(arrItem, "UID");
                                 UidValue = arrValues[1];
                                 FlagValue = arrValues[0];
                             }
-                            else if (arrItem.StartsWith('(' + "UID"))
+                            else if (arrItem.StartsWith("(UID"))
                             {
                                 arrValues = Regex.Split(arrItem, "FLAGS");
                                 UidValue = arrValues[0];
@@ -2096,8 +2073,7 @@ namespace TORTEZA.WebMailReader
                             {
                                 if (uidList1.Contains(UidValue))  //incremental upload
                                 {
-                                    int mailid = 0;
-                                    mailid = Convert.ToInt32(UidValue);
+                                    int mailid = Convert.ToInt32(UidValue);
                                     if (mailid > uid_downloaded)
                                     {
                                         if (FlagValue.Contains(@"\Seen"))
@@ -2114,8 +2090,7 @@ namespace TORTEZA.WebMailReader
                             }
                             else
                             {
-                                int mailid = 0;
-                                mailid = Convert.ToInt32(UidValue);
+                                int mailid = Convert.ToInt32(UidValue);
                                 if (mailid > uid_downloaded)
                                 {
                                     if (FlagValue.Contains(@"\Seen"))
@@ -2388,8 +2363,7 @@ namespace TORTEZA.WebMailReader
                     folderRemovedPath = FolderPath;
                 }
 
-                string encodedFolder = null;
-                encodedFolder = encode(folderRemovedPath);
+                string encodedFolder = encode(folderRemovedPath);
                 if (!string.IsNullOrEmpty(encodedFolder))
                 {
                     folderRemovedPath = encodedFolder;
@@ -2542,7 +2516,6 @@ namespace TORTEZA.WebMailReader
                     recvResult.ssl = ssl;
                     recvResult.bAppendDataTofile = false;
                     receiveResponse(recvResult);
-                    recvResult = null;
 
                     recvResult = new ReceiveResponseParams();
                     recvResult.command = "$ LOGIN " + QuoteImapString(m_sUserName) + " " + QuoteImapString(m_sPassword) + "\r\n";
@@ -3064,7 +3037,6 @@ namespace TORTEZA.WebMailReader
                         {
                             if (bStopProcess)
                                 break;
-                            mid = null;
                             mid = MailID.GetMailIDObject(MailIds);
                             mail = ProcessDownloadedMail(p_objGetParams, mid);
                             if (mail != null && eGetMail != null)
