@@ -1325,7 +1325,7 @@ namespace TORTEZA.WebMailReader
                         if (mailStatus.FolderName == folderName)  // download only contained in the same folder
                         {
                             sLoop = 0;
-                            for (; sLoop < 3; sLoop++)
+                            for (; sLoop < RETRY_DOWNLOADING_COUNT; sLoop++)
                             {
                                 if (bStopProcess)
                                 {
