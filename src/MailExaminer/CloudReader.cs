@@ -157,15 +157,15 @@ namespace TORTEZA.WebMailReader
         /// Retry downloading the skipped mail.
         /// </summary>
         /// <returns></returns>
-        public System.Collections.ArrayList GetSkippedMailList()
+        public ArrayList GetSkippedMailList()
         {
-            System.Collections.ArrayList listofSkippedFailUid = null;
+            ArrayList listofSkippedFailUid = null;
 
             ImproperMailInfo imc = null;
             Mail mail = null;
             if (InvalidMailList != null)
             {
-                listofSkippedFailUid = new System.Collections.ArrayList();
+                listofSkippedFailUid = new ArrayList();
                 foreach (var item in InvalidMailList)
                 {
                     m_objLogFile.LogInformation("Retry downloading :: " + item.Key);
@@ -2430,7 +2430,7 @@ namespace TORTEZA.WebMailReader
             try
             {
                 MD5 md5Hash = MD5.Create();
-                byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+                byte[] inputBytes = Encoding.ASCII.GetBytes(input);
                 byte[] hash = md5Hash.ComputeHash(inputBytes);
 
                 for (int i = 0; i < hash.Length; i++)
@@ -2464,7 +2464,7 @@ namespace TORTEZA.WebMailReader
                 if (numOfAttempToCreateTCPClient <= 3)
                 {
                     closeTCPConnection();
-                    tcpClient = new System.Net.Sockets.TcpClient(hostName, PortNumber);
+                    tcpClient = new TcpClient(hostName, PortNumber);
                 }
             }
             catch (Exception ex)
@@ -2703,7 +2703,7 @@ namespace TORTEZA.WebMailReader
 
                     if (bytesReceived > 0)
                     {
-                        replyString = System.Text.Encoding.ASCII.GetString(serverData, 0, bytesReceived);
+                        replyString = Encoding.ASCII.GetString(serverData, 0, bytesReceived);
                         l_lBytesRead += bytesReceived;
                         if (l_iThrottle > 0)
                             Thread.Sleep(Math.Max(0, (int)(l_lBytesRead * 1000 / l_iThrottle - (DateTime.Now - l_dtReadStart).TotalMilliseconds)));
@@ -2796,9 +2796,9 @@ namespace TORTEZA.WebMailReader
                     mailDir = null;
                     sw = null;
 
-                    if (System.GC.GetTotalMemory(false) / 1024 / 1024 > 500)
+                    if (GC.GetTotalMemory(false) / 1024 / 1024 > 500)
                     {
-                        System.GC.Collect();
+                        GC.Collect();
                     }
                     m_objLogFile.LogInformation("File Write successfully :: " + param.fileName);
                 }
@@ -3971,7 +3971,7 @@ namespace TORTEZA.WebMailReader
         {
             if (!bStopProcess)
             {
-                StopingEvent = new System.Threading.ManualResetEvent(false);
+                StopingEvent = new ManualResetEvent(false);
                 bStopProcess = true;
                 if (Interlocked.CompareExchange(ref m_RunningJobsCount, 0, 0) > 0)
                     StopingEvent.WaitOne();
