@@ -159,13 +159,13 @@ namespace TORTEZA.WebMailReader
         /// <returns></returns>
         public ArrayList GetSkippedMailList()
         {
-            ArrayList listofSkippedFailUid = null;
+            ArrayList skippedMailList = null;
 
             ImproperMailInfo imc = null;
             Mail mail = null;
             if (InvalidMailList != null)
             {
-                listofSkippedFailUid = new ArrayList();
+                skippedMailList = new ArrayList();
                 foreach (var item in InvalidMailList)
                 {
                     m_objLogFile.LogInformation("Retry downloading :: " + item.Key);
@@ -207,8 +207,8 @@ namespace TORTEZA.WebMailReader
                                     }
                                 }
                                 m_objLogFile.LogInformation("mail downloaded : " + item.Key);
-                                if (listofSkippedFailUid.Contains(m))
-                                    listofSkippedFailUid.Remove(m);
+                                if (skippedMailList.Contains(m))
+                                    skippedMailList.Remove(m);
                             }
                             else  //mail others were failed to download
                             {
@@ -218,7 +218,7 @@ namespace TORTEZA.WebMailReader
                                 mail.m_strEMLFilePath = imc.EMLPath;
                                 mail.m_objMailID = mailid;
                                 mail.Subject = imc.Subject;
-                                listofSkippedFailUid.Add(mail);
+                                skippedMailList.Add(mail);
                             }
 
                         }
@@ -230,7 +230,7 @@ namespace TORTEZA.WebMailReader
                             mail.m_strEMLFilePath = imc.EMLPath;
                             mail.m_objMailID = mailid;
                             mail.Subject = imc.Subject;
-                            listofSkippedFailUid.Add(mail);
+                            skippedMailList.Add(mail);
                         }
                     }
                     catch (Exception ex)
@@ -241,7 +241,7 @@ namespace TORTEZA.WebMailReader
                     imc = null;
                 }
             }
-            return listofSkippedFailUid;
+            return skippedMailList;
         }
         /// <summary>
         /// Get last error code.
